@@ -25,23 +25,26 @@ public class PublicJobTests
     public void GroupBy_groups_words_in_arrival_order_and_completes_them()
     {
         var log = new List<string>();
-        var source = new[] { "ant", "bee", "asp", "cat", "bat" }.ToObservable();
-        GroupBySignal.Create(source, (string word) => word[0]).Subscribe(
-            group => group.Subscribe(Recorder<string>(log)),
+        GroupBySignal.Create(new[] { "ant", "bee", "asp", "cat", "bat" }.ToObservable(), (string word) => word[0]).Subscribe(
+            group =>
+            {
+                log.Add($"key {group.Key}");
+                group.Subscribe(Recorder<string>(log));
+            },
             () => log.Add("done"));
-        Assert.Equal(["ant", "bee", "asp", "cat", "bat", "C", "C", "C", "done"], log);
-
-        var keys = GroupBySignal.Create(source, (string word) => word[0]).Select(group => group.Key).ToList().Wait();
-        Assert.Equal(['a', 'b', 'c'], keys);
+        Assert.Equal(["key a", "ant", "key b", "bee", "asp", "key c", "cat", "bat", "C", "C", "C", "done"], log);
     }
 
     [Fact]
     public void GroupBy_with_a_comparer_puts_equal_keys_in_one_group()
     {
-        var groups = GroupBySignal.Create(new[] { "a", "A", "b" }.ToObservable(), (string s) => s, StringComparer.OrdinalIgnoreCase)
-            .SelectMany(group => group.ToList().Select(values => string.Join(",", values)))
-            .ToList().Wait();
-        Assert.Equal(["a,A", "b"], groups);
+        var groups = new List<List<string>>();
+        GroupBySignal.Create(new[] { "a", "A", "b" }.ToObservable(), (string s) => s, StringComparer.OrdinalIgnoreCase).Subscribe(group =>
+        {
+            groups.Add([]);
+            group.Subscribe(groups[^1].Add);
+        });
+        Assert.Equal([["a", "A"], ["b"]], groups);
     }
 
     [Fact]

@@ -33,15 +33,8 @@ internal static class SinkTerminal
     /// <param name="cleanup">What to release afterwards, if anything.</param>
     internal static void Complete<T>(IObserver<T> observer, T value, IDisposable? cleanup)
     {
-        try
-        {
-            observer.OnNext(value);
-            observer.OnCompleted();
-        }
-        finally
-        {
-            cleanup?.Dispose();
-        }
+        SinkDelivery.Next(observer, value, cleanup);
+        Complete(observer, cleanup);
     }
 
     /// <summary>
