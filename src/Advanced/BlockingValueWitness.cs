@@ -20,7 +20,7 @@ public sealed class BlockingValueWitness<T>(ManualResetEventSlim done) : IObserv
     /// Set on either error or completion; the error itself is dropped, so Result stays at the last
     /// value seen, or default if none arrived.
     /// </summary>
-    private readonly ManualResetEventSlim fw = done;
+    private readonly ManualResetEventSlim _done = done;
 
     /// <summary>
     /// Gets the result.
@@ -63,13 +63,13 @@ public sealed class BlockingValueWitness<T>(ManualResetEventSlim done) : IObserv
     /// </summary>
     /// <param name="error">The exception.</param>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public void OnError(Exception error) => fw.Set();
+    public void OnError(Exception error) => _done.Set();
 
     /// <summary>
     /// Handles the on completed event.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public void OnCompleted() => fw.Set();
+    public void OnCompleted() => _done.Set();
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     [ExcludeFromCodeCoverage]
