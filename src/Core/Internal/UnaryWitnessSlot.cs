@@ -123,7 +123,7 @@ internal struct UnaryWitnessSlot : IEquatable<UnaryWitnessSlot>
     public override readonly int GetHashCode() => 
         ((EqualityComparer<IDisposable?>.Default.GetHashCode(_subscription) * -1521134295) + EqualityComparer<int>.Default.GetHashCode(_stopped));
 
-    public override readonly bool Equals(object? obj) => obj is UnaryWitnessSlot && Equals((UnaryWitnessSlot)obj);
+    public override readonly bool Equals(object? obj) => obj is UnaryWitnessSlot other && Equals(other);
 
     public readonly bool Equals(UnaryWitnessSlot other) => EqualityComparer<IDisposable?>.Default.Equals(_subscription, other._subscription) && EqualityComparer<int>.Default.Equals(_stopped, other._stopped);
 }
