@@ -50,7 +50,7 @@ public sealed class GroupBySignal<TSource, TKey, TGroup>(
         public void Dispose() => _slot.Dispose();
 
         public void OnNext(TSource value) =>
-            _slot.NextCallback((this, value), static state => state.Item1.Route(state.value));
+            _slot.NextCallback((sink: this, value), static state => state.sink.Route(state.value));
 
         public void OnError(Exception error) => _slot.FaultCallback(error, Fault);
 
